@@ -74,7 +74,7 @@ namespace PCPOSOKC
 
     public static class Utils
     {
-        public static Encoding Turkce = Encoding.GetEncoding("ISO-8859-9");
+        internal static readonly Encoding Turkce = Encoding.GetEncoding("ISO-8859-9");
 
         public static byte[] GetByteArrayISO_8859_9(string metin)
         {
