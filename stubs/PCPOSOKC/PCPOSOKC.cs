@@ -3,7 +3,8 @@
 // has only the members that TelriVo.YazarKasa calls.
 // Output files: the printed receipts are appended to the journal named by the VERIFONE_JURNAL
 // environment variable (default Verifone_Jurnal.txt in the working directory); SetLogStat(true,
-// folder) writes each request and its answer to ECR_yyyyMMdd.log in that folder.
+// folder) writes each request and its answer to ECR_yyyyMMdd.log in that folder. The cashier's
+// password is the VERIFONE_KASIYER_SIFRE environment variable (default 1234).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -93,7 +94,7 @@ namespace PCPOSOKC
     {
         // Error codes the register answers, as numbers and as InternalErrNum strings.
         const int BAGLANTI_HATASI = 1, BAGLANTI_YOK = 2, YANLIS_MOD = 3, KASIYER_ACIK = 4, BELGE_YOK = 5,
-            GECERSIZ_ODEME = 6, ODEME_EKSIK = 7, GECERSIZ_ALAN = 8, KASIYER_YOK = 9;
+            GECERSIZ_ODEME = 6, ODEME_EKSIK = 7, GECERSIZ_ALAN = 8, KASIYER_YOK = 9, YANLIS_SIFRE = 10;
 
         static readonly Dictionary<int, string> HataMetinleri = new Dictionary<int, string>
         {
@@ -105,7 +106,8 @@ namespace PCPOSOKC
             { GECERSIZ_ODEME, "Gecersiz odeme tipi" },
             { ODEME_EKSIK, "Odeme toplami karsilamiyor" },
             { GECERSIZ_ALAN, "Gecersiz alan degeri" },
-            { KASIYER_YOK, "Kasiyer girisi yapilmamis" }
+            { KASIYER_YOK, "Kasiyer girisi yapilmamis" },
+            { YANLIS_SIFRE, "Kasiyer sifresi yanlis" }
         };
 
         static readonly Dictionary<string, string> OdemeTipleri = new Dictionary<string, string>
@@ -126,6 +128,11 @@ namespace PCPOSOKC
             public List<string> Satirlar = new List<string>();
             public List<string> Odemeler = new List<string>();
             public long Toplam, Odenen;
+        }
+
+        static string KasiyerSifre
+        {
+            get { return Environment.GetEnvironmentVariable("VERIFONE_KASIYER_SIFRE") ?? "1234"; }
         }
 
         bool bagli;
@@ -197,6 +204,7 @@ namespace PCPOSOKC
                     return 0;
                 case Tags.ECR2MON_REQTAG_VAS_CASHOP:
                     if (kasiyer != null) return KASIYER_ACIK;
+                    if (istek.CashierPwd != KasiyerSifre) return YANLIS_SIFRE;
                     kasiyer = istek.CashierId;
                     mod = "02";
                     return 0;
