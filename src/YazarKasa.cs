@@ -40,6 +40,12 @@ namespace TelriVo
 
         private Timer pingTimer = new Timer();
 
+        /// <summary>
+        /// True while a Verifone login after error "9" and the one retry that follows it run, so
+        /// a login the device refuses is not tried again from inside that retry.
+        /// </summary>
+        private bool verifoneGirisDeneniyor;
+
         public PCPOSOKC.EcrInterface EI = null;
         public YazarKasa()
         {
@@ -223,11 +229,16 @@ namespace TelriVo
             TranPrms.rspMem = new Members();
             TranPrms.reqMem.EcrMode = mod;
             EI.SendCmd2ECR(TranPrms.ReqTag, TranPrms.reqMem, ref TranPrms.rspMem);
-            // Error "9" triggers a login, and the mode change is then tried again.
-            if (TranPrms.rspMem.InternalErrNum=="9")
+            // Error "9" triggers a login, and the same mode change is then tried once again.
+            if (TranPrms.rspMem.InternalErrNum=="9" && !verifoneGirisDeneniyor)
             {
-                verifoneLogin("00", "1234");
-                VerifoneModDegistir("02");
+                verifoneGirisDeneniyor = true;
+                try
+                {
+                    verifoneLogin("00", "1234");
+                    VerifoneModDegistir(mod);
+                }
+                finally { verifoneGirisDeneniyor = false; }
             }
             else if (TranPrms.rspMem.InternalErrNum != null)
             {
@@ -296,12 +307,13 @@ namespace TelriVo
                 else Baslik.Add(fisbaslik.WebAdres);
             }
             // reqMem is reused, and only HeaderText and LineNum change between sends.
+            int SatirNo = 0;
             foreach (string h in Baslik)
             {
                 if (h.Length > 0)
                 {
                     TranPrms.reqMem.HeaderText = h;
-                    TranPrms.reqMem.LineNum = Baslik.IndexOf(h).ToString();
+                    TranPrms.reqMem.LineNum = (SatirNo++).ToString();
                     VerifoneSonlandir();
                 }
             }
@@ -336,11 +348,16 @@ namespace TelriVo
                 TranPrms.reqMem.Title = "Yemek Çeki";
             }
             EI.SendCmd2ECR(TranPrms.ReqTag, TranPrms.reqMem, ref TranPrms.rspMem);
-            // Error "9" triggers a login, and the whole header request is then sent again.
-            if (TranPrms.rspMem.InternalErrNum == "9")
+            // Error "9" triggers a login, and the whole header request is then sent once again.
+            if (TranPrms.rspMem.InternalErrNum == "9" && !verifoneGirisDeneniyor)
             {
-                verifoneLogin("00", "1234");
-                verifoneBaslikYazdir(Fis);
+                verifoneGirisDeneniyor = true;
+                try
+                {
+                    verifoneLogin("00", "1234");
+                    verifoneBaslikYazdir(Fis);
+                }
+                finally { verifoneGirisDeneniyor = false; }
             }
             else if (TranPrms.rspMem.InternalErrNum != null)
             {
@@ -365,7 +382,7 @@ namespace TelriVo
             {
                 TranPrms.reqMem.DepartmentId = GelirGrupID.ToString();
                 TranPrms.reqMem.VatGroup = (gelirGrubu.KDVId).ToString();
-                if (gelirGrubu.GelirGrupAdi.Length > 25) TranPrms.reqMem.ItemName = gelirGrubu.GelirGrupAdi.Substring(0, 20);
+                if (gelirGrubu.GelirGrupAdi.Length > 20) TranPrms.reqMem.ItemName = gelirGrubu.GelirGrupAdi.Substring(0, 20);
                 else TranPrms.reqMem.ItemName = gelirGrubu.GelirGrupAdi;
                 TranPrms.reqMem.Amount = gelirGrubu.Fiyat.ToString().PadLeft(12, '0');
                 TranPrms.reqMem.DepLimitAmount = gelirGrubu.FisLimiti.ToString().PadLeft(12, '0');
@@ -447,6 +464,7 @@ namespace TelriVo
             LogaYaz("ingenico eşleşme start1");
             if(pingInterval>0)
             {
+                pingTimer.Tick -= new EventHandler(pingTimer_Tick);
                 pingTimer.Tick += new EventHandler(pingTimer_Tick);
                 pingTimer.Interval = pingInterval;
                 pingTimer.Enabled = true;
@@ -489,7 +507,7 @@ namespace TelriVo
             var ptime_inmemory = DateTime.Now;
             // szProcDate uses the ddMMyy format.
             m_stPair.szProcDate = pdate_inmemory.ToString("ddMMyy");
-            m_stPair.szProcTime = ptime_inmemory.ToString("hhmmss");
+            m_stPair.szProcTime = ptime_inmemory.ToString("HHmmss");
 
             /* Execute FP3_StartPairingInit */
             GmpSampleSim.ST_GMP_PAIR_RESP pStPairResp = new GmpSampleSim.ST_GMP_PAIR_RESP();
@@ -732,11 +750,11 @@ namespace TelriVo
 
                         ret = GmpSampleSim.GMPSmartDLL.FP3_Start(CurrentInterface, ref pHandle, 0, m_uniqueId, m_uniqueId.Length, TsmSign, TsmSign == null ? 0 : TsmSign.Length, null, 0, YazarKasa.TIMEOUT_DEFAULT);
                         ACTIVE_TRX_HANDLE = pHandle;
-                        if (ret != 0) IngenicoHataMesajiGoster(ret);
+                        if (ret != 0) { IngenicoHataMesajiGoster(ret); return ""; }
 
                         ulong ptOptionFlags = 0;
                         ret = GmpSampleSim.GMPSmartDLL.FP3_OptionFlags(CurrentInterface, ACTIVE_TRX_HANDLE, ref ptOptionFlags, 0x07, 0, YazarKasa.TIMEOUT_DEFAULT);
-                       if (ret != 0) IngenicoHataMesajiGoster(ret);
+                       if (ret != 0) { IngenicoHataMesajiGoster(ret); return ""; }
                     }
                     LogaYaz("stInvoiceInfo " + JsonConvert.SerializeObject(pStInfo));
 
@@ -1099,7 +1117,7 @@ namespace TelriVo
             uint ret = 0;
             int pu8NumberOfdeps = 0;
             int pu8Totaldeps = 0;
-            MessageBox.Show("11");
+            LogaYaz("11");
             ret = GmpSampleSim.Json_GMPSmartDLL.FP3_GetDepartments(CurrentInterface, ref pu8NumberOfdeps, ref pu8Totaldeps, ref pstDep, 12);
             if (ret == 0)
             {
@@ -1116,13 +1134,13 @@ namespace TelriVo
         private void LogaYaz(string Bilgi)
         {
             StreamWriter sw = File.AppendText("Log_" + DateTime.Today.ToString("yyyyMMdd") + ".txt");
-            sw.WriteLine("[" + DateTime.Now.ToString("yyyy.MM.dd hh:mm:ss") + "] " + Bilgi);
+            sw.WriteLine("[" + DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss") + "] " + Bilgi);
             sw.Close();
         }
 
         /// <summary>
-        /// Verifone always returns "Verifone", whatever the terminal replies. Any exception clears
-        /// ACTIVE_TRX_HANDLE, so the next receipt starts a new transaction.
+        /// Verifone always returns "Verifone", whatever the terminal replies. Any exception is logged,
+        /// and the open Ingenico transaction is closed, so the next receipt starts a new one.
         /// </summary>
         public string FisGonder(Fis FisYapisi)
         {
@@ -1142,6 +1160,9 @@ namespace TelriVo
             }
             catch(Exception ex)
             {
+                LogaYaz(ex.Message);
+                if (ACTIVE_TRX_HANDLE != 0)
+                    GMPSmartDLL.FP3_Close(CurrentInterface, ACTIVE_TRX_HANDLE, YazarKasa.TIMEOUT_DEFAULT);
                 ACTIVE_TRX_HANDLE = 0;
                 return "";
             }

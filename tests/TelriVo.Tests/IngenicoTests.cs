@@ -159,16 +159,19 @@ namespace TelriVo.Tests
         }
 
         [Fact]
-        public void Kural_YaridaKalanFisSonrakiFisteSilinir()
+        public void Kural_YaridaKalanFisLoglanipKapatilir()
         {
             Fis yarim = Satis(Odeme(OdemeTip.Nakit, 7000));
             yarim.FisSatirlari = "{}";
-            Assert.Equal("", kasa.FisGonder(yarim));
+            string log = Eklenen(Log, () => Assert.Equal("", kasa.FisGonder(yarim)));
+            Assert.Contains("Object reference not set to an instance of an object", log);
             Assert.Equal(0UL, ((YazarKasa)kasa).ACTIVE_TRX_HANDLE);
 
-            // The register still holds that transaction: the next receipt voids it through 0x0820.
+            // The register's transaction was closed too: the next receipt meets no 0x0820.
             string no = "";
-            string jurnal = Eklenen(IngenicoJurnal, () => no = kasa.FisGonder(Satis(Odeme(OdemeTip.Nakit, 7000))));
+            string jurnal = null;
+            log = Eklenen(Log, () => jurnal = Eklenen(IngenicoJurnal, () => no = kasa.FisGonder(Satis(Odeme(OdemeTip.Nakit, 7000)))));
+            Assert.DoesNotContain("StartTicket Cevap:2080", log);
             Assert.Matches("^[0-9]{16}$", no);
             Assert.EndsWith("TOPLAM  70.00\nNAKIT  70.00\nFIS NO: " + ulong.Parse(no) + "\n", jurnal);
         }

@@ -1,3 +1,5 @@
+using System;
+using System.Text.RegularExpressions;
 using TelriVo;
 using Xunit;
 using static TelriVo.Tests.Yardimci;
@@ -93,6 +95,29 @@ namespace TelriVo.Tests
             string log = Eklenen(VerifoneLog, () => kasa.FisGonder(Satis(Odeme(OdemeTip.Nakit, 7000))));
             Assert.Contains("VAS_CASHOP CashierId=00 CashierPwd=1234 => HATA 4\nECR2MON_REQTAG_VAS_MODE_SELECTION EcrMode=02 => OK\nECR2MON_REQTAG_VAS_PRINT_HEADER", log);
             Assert.Contains("VAS_CLOSE FreeText=", log);
+        }
+
+        [Fact]
+        public void Kural_KasiyerGirisiYokkenBirKezGirisDenenir()
+        {
+            // The cashier has logged out: the mode change logs in and asks again for the same mode.
+            KasiyerCikisYap();
+            string log = Eklenen(VerifoneLog, () => ((YazarKasa)kasa).VerifoneModDegistir("03"));
+            Assert.Contains("EcrMode=03 => HATA 9\nECR2MON_REQTAG_VAS_CASHOP CashierId=00 CashierPwd=1234 => OK\nECR2MON_REQTAG_VAS_MODE_SELECTION EcrMode=03 => OK\n", log);
+
+            // The register refuses the login: each step tries it once, and the receipt ends.
+            KasiyerCikisYap();
+            Environment.SetEnvironmentVariable("VERIFONE_KASIYER_SIFRE", "9999");
+            try
+            {
+                log = Eklenen(VerifoneLog, () => Assert.Equal("Verifone", kasa.FisGonder(Satis(Odeme(OdemeTip.Nakit, 7000)))));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("VERIFONE_KASIYER_SIFRE", null);
+            }
+            Assert.Equal(3, Regex.Matches(log, "VAS_CASHOP CashierId=00 CashierPwd=1234 => HATA 10").Count);
+            Assert.Contains("VAS_PRINT_HEADER DocumentType=00 AddCopyCnt=0 TextAlignment=00 => HATA 9", log);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Newtonsoft.Json;
@@ -19,6 +20,18 @@ namespace TelriVo.Tests
         public static string VerifoneLog
         {
             get { return Path.Combine("Logs", "ECR_" + DateTime.Today.ToString("yyyyMMdd") + ".log"); }
+        }
+        public static string Log
+        {
+            get { return "Log_" + DateTime.Today.ToString("yyyyMMdd") + ".txt"; }
+        }
+
+        /// <summary>
+        /// The cashier logs out at the Verifone register, which the stand-in keeps in a static field.
+        /// </summary>
+        public static void KasiyerCikisYap()
+        {
+            typeof(PCPOSOKC.EcrInterface).GetField("kasiyer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         /// <summary>
