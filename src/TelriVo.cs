@@ -1,11 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Drawing;
-using System.Windows.Forms;
-using PCPOSOKC;
-using GmpSampleSim;
-using Newtonsoft.Json;
-using System.Runtime.Versioning;
 
 namespace TelriVo
 {
@@ -99,7 +93,7 @@ namespace TelriVo
     [ComVisible(true)]
     public struct FisSatir
     {
-        public int Sira;//int
+        public int Sira;
         public int GelirGrupId;
         public string UrunAdi;
         public int Adet;
