@@ -93,7 +93,7 @@ namespace TelriVo
         public int GetGlobalXml()
         {
             GmpSampleSim.ST_GLOBAL_XML_DATA pStGlobalXmlData = new GmpSampleSim.ST_GLOBAL_XML_DATA();
-            uint res = GmpSampleSim.Json_GMPSmartDLL.FP3_GetGlobalXmlData(ref pStGlobalXmlData);
+            GmpSampleSim.Json_GMPSmartDLL.FP3_GetGlobalXmlData(ref pStGlobalXmlData);
             return 0;
         }
 
@@ -184,7 +184,6 @@ namespace TelriVo
             }
             else if (cihaz.SerialPort != "" && cihaz.SerialPort != null)
             {
-                String dateInfo = DateTime.Now.ToShortDateString();
                 CommMedia commMedium = new CommMedia();
                 commMedium.strSerialPort = cihaz.SerialPort;
                 int iRetCode = EI.COMM_Open(COMMTYPE.CONN_COM, commMedium);
@@ -433,7 +432,7 @@ namespace TelriVo
                 else if (Convert.ToString(OSatir.OdemeTipi) == "KrediKarti") odemetipi = "02";
                 else if (Convert.ToString(OSatir.OdemeTipi) == "Ticket") odemetipi = "06";
                 TranPrms.reqMem.PaymentType = odemetipi;
-                int Sonuc = VerifoneSonlandir();
+                VerifoneSonlandir();
             }
         }
 
@@ -479,7 +478,7 @@ namespace TelriVo
             for (uint i = 0; i < connectedJsons; i++)
             {
                 byte[] aux = new byte[64];
-                uint ret = GMPSmartDLL.FP3_GetInterfaceID(interfaceList[i], aux, (uint)aux.Length);
+                GMPSmartDLL.FP3_GetInterfaceID(interfaceList[i], aux, (uint)aux.Length);
             }
              
             // If no interface is found, the array's default of 0 is used as the handle.
@@ -503,11 +502,9 @@ namespace TelriVo
             m_stPair.szEcrSerialNumber = "JHWE20000079";
             m_stPair.szProcOrderNumber = "000001";
 
-            var pdate_inmemory = DateTime.Now;
-            var ptime_inmemory = DateTime.Now;
             // szProcDate uses the ddMMyy format.
-            m_stPair.szProcDate = pdate_inmemory.ToString("ddMMyy");
-            m_stPair.szProcTime = ptime_inmemory.ToString("HHmmss");
+            m_stPair.szProcDate = DateTime.Now.ToString("ddMMyy");
+            m_stPair.szProcTime = DateTime.Now.ToString("HHmmss");
 
             /* Execute FP3_StartPairingInit */
             GmpSampleSim.ST_GMP_PAIR_RESP pStPairResp = new GmpSampleSim.ST_GMP_PAIR_RESP();
@@ -521,7 +518,6 @@ namespace TelriVo
                 IngenicoHataMesajiGoster(res);
                 return 0;
             }
-            byte[] sesNumarasi = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
             System.Threading.Thread.Sleep(100);
 
             return 1;
@@ -533,8 +529,7 @@ namespace TelriVo
         /// </summary>
         private void pingTimer_Tick(object sender, EventArgs e)
         {
-            uint ret;
-            ret = GmpSampleSim.GMPSmartDLL.FP3_FunctionLoadBackGroundHandleToFront(CurrentInterface,ACTIVE_TRX_HANDLE,1100);
+            GmpSampleSim.GMPSmartDLL.FP3_FunctionLoadBackGroundHandleToFront(CurrentInterface,ACTIVE_TRX_HANDLE,1100);
         }
 
         /// <summary>
@@ -657,7 +652,6 @@ namespace TelriVo
                 string ss = s.Substring(i * 2, 2);
                 array[i] = Convert.ToByte(ss, 16);
             }
-            byteArrLen = array.Length;
             Array.Copy(array, 0, Out_byteArr, 0, array.Length);
 
         }
@@ -670,7 +664,6 @@ namespace TelriVo
         private void ConvertAscToBcdArray(string str, ref byte[] arr, int arrLen)
         {
             if (str == null) str = "";
-            arrLen = str.Length;
             Array.Copy(System.Text.Encoding.Default.GetBytes(str), 0, arr, 0, str.Length);
         }
 
@@ -741,7 +734,6 @@ namespace TelriVo
                     Array.Reverse(pStInfo.date);
                     if (FisYapisi.FaturaBilgileri.Irsaliye == 1)
                         pStInfo.flag |= 1;
-                    ret = 0;
                     // A transaction is opened only when none is open. An open handle is reused for
                     // the invoice.
                     if (ACTIVE_TRX_HANDLE == 0)
@@ -915,10 +907,6 @@ namespace TelriVo
                         MessageBox.Show("ÖKC Üzerinde Ödeme Uygulanaması Bulunamadı", "HATA", MessageBoxButtons.OK);
                     else
                     {
-                    GmpSampleSim.ST_PAYMENT_APPLICATION_INFO[] pstPaymentsAppInfoTemp = new GmpSampleSim.ST_PAYMENT_APPLICATION_INFO[24];
-                        Array.Copy(pstPaymentsAppInfo, pstPaymentsAppInfoTemp, pstPaymentsAppInfo.Length);
-
-                    GmpSampleSim.ST_PAYMENT_APPLICATION_INFO stPaymentsAppInfoItem = pstPaymentsAppInfoTemp[0];
                         pstPaymentsRequest[0].typeOfPayment = 8;
                         pstPaymentsRequest[0].numberOfinstallments = 0;
                         pstPaymentsRequest[0].bankBkmId = 52619;
@@ -1078,7 +1066,6 @@ namespace TelriVo
                 IngenicoHataMesajiGoster(ret);
                 return 0;
             }
-            ret = 0;
             for (int i1 = 0; i1 < pstDep.Length; i1++)
             {
                 pstDep[i1] = new GmpSampleSim.ST_DEPARTMENT();
