@@ -174,7 +174,7 @@ namespace TelriVo
                 }
                 else
                 {
-                    LogaYaz("Connected To Remote Server at " + (DateTime.Now) + "\n");
+                    LogaYaz("Connected To Remote Server at " + DateTime.Now + "\n");
                     EI.SetLogStat(true, "Logs");
                     TranPrms.ReqTag = Tags.ECR2MON_REQTAG_VAS_STATUS;
                     TranPrms.reqMem = new Members();
@@ -194,7 +194,7 @@ namespace TelriVo
                 }
                 else
                 {
-                    LogaYaz("Port Opened at " + (DateTime.Now) + "\n");
+                    LogaYaz("Port Opened at " + DateTime.Now + "\n");
                     EI.SetLogStat(true, "Logs");
                     TranPrms.ReqTag = Tags.ECR2MON_REQTAG_VAS_STATUS;
                     TranPrms.reqMem = new Members();
@@ -380,7 +380,7 @@ namespace TelriVo
             foreach (FisGelirGrubu gelirGrubu in GelirGruplar.GelirGruplar)
             {
                 TranPrms.reqMem.DepartmentId = GelirGrupID.ToString();
-                TranPrms.reqMem.VatGroup = (gelirGrubu.KDVId).ToString();
+                TranPrms.reqMem.VatGroup = gelirGrubu.KDVId.ToString();
                 if (gelirGrubu.GelirGrupAdi.Length > 20) TranPrms.reqMem.ItemName = gelirGrubu.GelirGrupAdi.Substring(0, 20);
                 else TranPrms.reqMem.ItemName = gelirGrubu.GelirGrupAdi;
                 TranPrms.reqMem.Amount = gelirGrubu.Fiyat.ToString().PadLeft(12, '0');
@@ -406,8 +406,8 @@ namespace TelriVo
             TranPrms.reqMem.CollectionId = "00";
             foreach (FisSatir FSatir in val.Satirlar)
             {
-                TranPrms.reqMem.Amount = Convert.ToString((FSatir.Fiyat * FSatir.Adet)).PadLeft(12, '0');
-                TranPrms.reqMem.DepartmentId = (FSatir.GelirGrupId).ToString();
+                TranPrms.reqMem.Amount = Convert.ToString(FSatir.Fiyat * FSatir.Adet).PadLeft(12, '0');
+                TranPrms.reqMem.DepartmentId = FSatir.GelirGrupId.ToString();
                 TranPrms.reqMem.ItemName = FSatir.UrunAdi;
                 VerifoneSonlandir();
             }
@@ -428,9 +428,9 @@ namespace TelriVo
                 TranPrms.reqMem.CurrIndex = "00";
                 TranPrms.reqMem.Amount = Convert.ToString(OSatir.Tutar).PadLeft(12, '0');
                 string odemetipi = "";
-                if (Convert.ToString(OSatir.OdemeTipi) == "Nakit") odemetipi = "01";
-                else if (Convert.ToString(OSatir.OdemeTipi) == "KrediKarti") odemetipi = "02";
-                else if (Convert.ToString(OSatir.OdemeTipi) == "Ticket") odemetipi = "06";
+                if (OSatir.OdemeTipi == OdemeTip.Nakit) odemetipi = "01";
+                else if (OSatir.OdemeTipi == OdemeTip.KrediKarti) odemetipi = "02";
+                else if (OSatir.OdemeTipi == OdemeTip.Ticket) odemetipi = "06";
                 TranPrms.reqMem.PaymentType = odemetipi;
                 VerifoneSonlandir();
             }
@@ -677,8 +677,7 @@ namespace TelriVo
         {
                 uint ret;
                 string UniqueTicketId = "";
-                // 949 is the ISO 4217 numeric code for the Turkish lira.
-                ushort u16CurrencyCode = 949; //949-1254
+                ushort u16CurrencyCode = (ushort)ECurrency.CURRENCY_TL;
                 byte u8MeasureUnitCodeLength = 0;
                 byte u8CountPrecition = 0;
                 // A fresh 24-byte buffer per receipt. FP3_Start fills it with the transaction's
@@ -733,7 +732,7 @@ namespace TelriVo
                     ConvertStringToHexArray(pstr_date, ref pStInfo.date, 3);
                     Array.Reverse(pStInfo.date);
                     if (FisYapisi.FaturaBilgileri.Irsaliye == 1)
-                        pStInfo.flag |= 1;
+                        pStInfo.flag |= (uint)EInvoiceFlags.INVOICE_FLAG_IRSALIYE;
                     // A transaction is opened only when none is open. An open handle is reused for
                     // the invoice.
                     if (ACTIVE_TRX_HANDLE == 0)
@@ -877,8 +876,8 @@ namespace TelriVo
             }
             else if (OdemeTipi == OdemeTip.KrediKarti)
             {
-                pstPaymentsRequest[0].typeOfPayment = (uint)0x04;
-                pstPaymentsRequest[0].subtypeOfPayment = (uint)0x01;
+                pstPaymentsRequest[0].typeOfPayment = 0x04;
+                pstPaymentsRequest[0].subtypeOfPayment = 0x01;
                 pstPaymentsRequest[0].bankBkmId = 0;
                 pstPaymentsRequest[0].numberOfinstallments = 0;
                 pstPaymentsRequest[0].rawData = System.Text.Encoding.Default.GetBytes("RawData from ZENTATOR for the payment application");
@@ -910,7 +909,7 @@ namespace TelriVo
                         pstPaymentsRequest[0].typeOfPayment = 8;
                         pstPaymentsRequest[0].numberOfinstallments = 0;
                         pstPaymentsRequest[0].bankBkmId = 52619;
-                        pstPaymentsRequest[0].subtypeOfPayment = (uint)0;
+                        pstPaymentsRequest[0].subtypeOfPayment = 0;
                         pstPaymentsRequest[0].rawData = System.Text.Encoding.Default.GetBytes("RawData from ZENTATOR for the payment application");
                         pstPaymentsRequest[0].rawDataLen = (UInt16)pstPaymentsRequest[0].rawData.Length;
                     }
@@ -918,14 +917,14 @@ namespace TelriVo
             }
             else if (OdemeTipi == OdemeTip.Avans)
             {
-                pstPaymentsRequest[0].typeOfPayment = (uint)0x100;
+                pstPaymentsRequest[0].typeOfPayment = 0x100;
                 pstPaymentsRequest[0].numberOfinstallments = 0;
 
 
             }
             else if (OdemeTipi == OdemeTip.BankaOdeme)
             {
-                pstPaymentsRequest[0].typeOfPayment = (uint)0x800;
+                pstPaymentsRequest[0].typeOfPayment = 0x800;
                 pstPaymentsRequest[0].numberOfinstallments = 0;
 
 
@@ -934,7 +933,7 @@ namespace TelriVo
             }
             pstPaymentsRequest[0].payAmount = (uint)Tutar;
             pstPaymentsRequest[0].stCard = "";
-            pstPaymentsRequest[0].payAmountCurrencyCode = 949; //949-1254
+            pstPaymentsRequest[0].payAmountCurrencyCode = (ushort)ECurrency.CURRENCY_TL;
             GmpSampleSim.ST_TICKET pStTicketPayment = new GmpSampleSim.ST_TICKET();
             ret = GmpSampleSim.Json_GMPSmartDLL.FP3_Payment(CurrentInterface, ACTIVE_TRX_HANDLE, ref pstPaymentsRequest[0], ref pStTicketPayment, 120000);
             LogaYaz("Ödeme FiscalPrinter_Payment Cevap " + ret);
@@ -1074,7 +1073,7 @@ namespace TelriVo
             {
                 int KDVInDex = IngenicoGetTaxIndex(GelirGruplar.GelirGruplar[i].KDVOran, stTaxRates);
                 pstDep[i].u8TaxIndex = Convert.ToByte(KDVInDex);
-                pstDep[i].szDeptName = String.IsNullOrEmpty(GelirGruplar.GelirGruplar[i].GelirGrupAdi) ? "" : GelirGruplar.GelirGruplar[i].GelirGrupAdi.ToString();
+                pstDep[i].szDeptName = String.IsNullOrEmpty(GelirGruplar.GelirGruplar[i].GelirGrupAdi) ? "" : GelirGruplar.GelirGruplar[i].GelirGrupAdi;
                 pstDep[i].iUnitType = GmpSampleSim.EItemUnitTypes.ITEM_NUMBER;
                 pstDep[i].u64Price = GelirGruplar.GelirGruplar[i].Fiyat;
                 pstDep[i].iCurrencyType = GmpSampleSim.ECurrency.CURRENCY_TL;
@@ -1162,7 +1161,7 @@ namespace TelriVo
         {
             if (CihazMarka == Marka.Ingenico)
             {
-                return Convert.ToInt32(IngenicoOdemeGonder(OdemeTipi,Tutar));
+                return IngenicoOdemeGonder(OdemeTipi,Tutar);
             }
             return 0;
         }
