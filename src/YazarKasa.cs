@@ -444,12 +444,12 @@ namespace TelriVo
             string BaslangicMesajiGiris = "Ornek Yazilim";
             if (BaslangicMesajiGiris.Length > 0)
             {
-                string str1 = "Örnek Yazılım";
+                string BaslangicMesaji = "Örnek Yazılım";
                 // The format is "0103", then the length as two hex digits, then the text bytes as
                 // hex. The length counts characters, so it matches the byte count only with a
                 // one-byte-per-character encoding. Here 13 characters give "0d".
-                TranPrms.reqMem.FreeText = "0103" + string.Format("{0:x2}", str1.Length);
-                byte[] data = Utils.GetByteArrayISO_8859_9(str1);
+                TranPrms.reqMem.FreeText = "0103" + string.Format("{0:x2}", BaslangicMesaji.Length);
+                byte[] data = Utils.GetByteArrayISO_8859_9(BaslangicMesaji);
                 TranPrms.reqMem.FreeText += Utils.ByteArrayToHexString(data, data.Length);
             }
             VerifoneSonlandir();
@@ -572,7 +572,7 @@ namespace TelriVo
 
             uint ret = 0;
             /* start a new ticket */
-            string UnineyFisNo;
+            string UniqueFisNo;
             UInt64 pHandle = 0;
             bool fisAcik = false;
             // If a handle is already open, the loop exits with fisAcik set, and that ticket is
@@ -633,9 +633,9 @@ namespace TelriVo
             {
 
                 LogaYaz("StartTicket Fis HEX:" + BitConverter.ToString(m_uniqueId));
-                UnineyFisNo = BitConverter.ToString(m_uniqueId).Replace("-", "").Substring(24, 16);
-                LogaYaz("StartTicket Fis No:" + UnineyFisNo);
-                return UnineyFisNo;
+                UniqueFisNo = BitConverter.ToString(m_uniqueId).Replace("-", "").Substring(24, 16);
+                LogaYaz("StartTicket Fis No:" + UniqueFisNo);
+                return UniqueFisNo;
             }
         }
 
@@ -661,7 +661,7 @@ namespace TelriVo
         /// str.Length bytes, otherwise Array.Copy throws. For example, an 11-digit TCKNo fits the
         /// 12-byte tck_no.
         /// </summary>
-        private void ConvertAscToBcdArray(string str, ref byte[] arr, int arrLen)
+        private void ConvertAscToByteArray(string str, ref byte[] arr, int arrLen)
         {
             if (str == null) str = "";
             Array.Copy(System.Text.Encoding.Default.GetBytes(str), 0, arr, 0, str.Length);
@@ -678,7 +678,7 @@ namespace TelriVo
                 uint ret;
                 string UniqueTicketId = "";
                 ushort u16CurrencyCode = (ushort)ECurrency.CURRENCY_TL;
-                byte u8MeasureUnitCodeLength = 0;
+                byte u8UnitType = 0;
                 byte u8CountPrecition = 0;
                 // A fresh 24-byte buffer per receipt. FP3_Start fills it with the transaction's
                 // unique id.
@@ -710,19 +710,19 @@ namespace TelriVo
                     LogaYaz("Fatura Başlıyor FTip");
                     pStInfo.currency = FisYapisi.FaturaBilgileri.Doviz;
                     pStInfo.no = new byte[25];
-                    ConvertAscToBcdArray(FisYapisi.FaturaBilgileri.FatNo, ref pStInfo.no, pStInfo.no.Length);
+                    ConvertAscToByteArray(FisYapisi.FaturaBilgileri.FatNo, ref pStInfo.no, pStInfo.no.Length);
 
                     pStInfo.tck_no = new byte[12];
                     if (FisYapisi.FaturaBilgileri.TCKNo != null && FisYapisi.FaturaBilgileri.TCKNo != "" && FisYapisi.FaturaBilgileri.TCKNo != "null")
                     {
                         LogaYaz("Fatura Başlıyor FatNo [" + FisYapisi.FaturaBilgileri.TCKNo + "]");
-                        ConvertAscToBcdArray(FisYapisi.FaturaBilgileri.TCKNo, ref pStInfo.tck_no, pStInfo.tck_no.Length);
+                        ConvertAscToByteArray(FisYapisi.FaturaBilgileri.TCKNo, ref pStInfo.tck_no, pStInfo.tck_no.Length);
                     }
 
                     pStInfo.vk_no = new byte[12];
                     LogaYaz("Fatura Başlıyor TCKNo");
                     if (FisYapisi.FaturaBilgileri.VKNo != null && FisYapisi.FaturaBilgileri.VKNo != "" && FisYapisi.FaturaBilgileri.VKNo != "null")
-                        ConvertAscToBcdArray(FisYapisi.FaturaBilgileri.VKNo, ref pStInfo.vk_no, pStInfo.vk_no.Length);
+                        ConvertAscToByteArray(FisYapisi.FaturaBilgileri.VKNo, ref pStInfo.vk_no, pStInfo.vk_no.Length);
                     LogaYaz("Fatura Başlıyor 2");
                     pStInfo.date = new byte[3];
                     // Builds the date as ddMMyy digits, which needs a four-digit year for
@@ -796,7 +796,7 @@ namespace TelriVo
                                 stItem.type = 1;
                                 stItem.subType = 0;
                                 stItem.currency = u16CurrencyCode;
-                                stItem.unitType = u8MeasureUnitCodeLength;
+                                stItem.unitType = u8UnitType;
                                 stItem.pluPriceIndex = 0;
                                 stItem.countPrecition = u8CountPrecition;
                                 stItem.barcode = UniqueTicketId;
@@ -1071,8 +1071,8 @@ namespace TelriVo
             }
             for (int i = 0; i < GelirGruplar.GelirGruplar.Length; i++)
             {
-                int KDVInDex = IngenicoGetTaxIndex(GelirGruplar.GelirGruplar[i].KDVOran, stTaxRates);
-                pstDep[i].u8TaxIndex = Convert.ToByte(KDVInDex);
+                int KDVIndex = IngenicoGetTaxIndex(GelirGruplar.GelirGruplar[i].KDVOran, stTaxRates);
+                pstDep[i].u8TaxIndex = Convert.ToByte(KDVIndex);
                 pstDep[i].szDeptName = String.IsNullOrEmpty(GelirGruplar.GelirGruplar[i].GelirGrupAdi) ? "" : GelirGruplar.GelirGruplar[i].GelirGrupAdi;
                 pstDep[i].iUnitType = GmpSampleSim.EItemUnitTypes.ITEM_NUMBER;
                 pstDep[i].u64Price = GelirGruplar.GelirGruplar[i].Fiyat;
