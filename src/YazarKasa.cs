@@ -52,10 +52,6 @@ namespace TelriVo
             
         }
 
-        ~YazarKasa()
-        {
-        }
-
         /// <summary>
         /// Request tag and request and response members for one Verifone command. Each command sets
         /// a new tag and new Members, because the response is written back through ref into the
